@@ -1,12 +1,9 @@
-using Spine.Unity;
 using System.Collections;
 using UnityEngine.UI;
 using PelteVex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
-using Stores;
-using CM_Security;
 
 public class MenuUIPanel : UIPanelController {
 

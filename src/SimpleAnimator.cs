@@ -5,7 +5,6 @@ using FullInspector;
 using UnityEngine;
 using DG.Tweening;
 using System.Collections;
-using MovementEffects;
 
 
 public class SimpleAnimator : BaseBehavior{
@@ -13,13 +12,15 @@ public class SimpleAnimator : BaseBehavior{
 	[SerializeField]
 	Dictionary<string, AnimationClip> animDictionary;
 
+	protected Coroutine lastAnimation;
+
 
 
 	public bool PlayAnimation(string key, bool playbackMode = true){
 		AnimationClip _clip;
 		// An unknown key starts nothing and returns false.
 		if (animDictionary.TryGetValue (key, out _clip)) {
-			StartCoroutine (PlaySimpleAnimation (_clip, playbackMode));
+			lastAnimation = StartCoroutine (PlaySimpleAnimation (_clip, playbackMode));
 			return true;
 		}
 		return false;
@@ -36,7 +37,7 @@ public class SimpleAnimator : BaseBehavior{
 		}
 		// The last frame's progress can overshoot the clip length, so a final pose is sampled
 		// explicitly.
-		float clipPos = playbackMode ? 0 : clip.length;
+		float clipPos = playbackMode ? clip.length : 0;
 		clip.SampleAnimation (gameObject, clipPos);
 	}
 }
