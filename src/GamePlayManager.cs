@@ -563,7 +563,7 @@ public partial class GamePlayManager : UIPanelController
             max_Y = Mathf.Max(max_Y, _y);
         }
 
-        Vector3 center = new Vector3(0.5f * (max_X - min_X), 0.5f * (max_Y - min_Y), 0);
+        Vector3 center = new Vector3(0.5f * (max_X + min_X), 0.5f * (max_Y + min_Y), 0);
         return center;
     }
 

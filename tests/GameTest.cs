@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using GooglePlayGames;
 using PelteVex;
@@ -65,13 +66,23 @@ public abstract class GameTest : IDisposable {
 		return (T)(field != null ? field.GetValue (target) : target.GetType ().GetProperty (member, flags).GetValue (target));
 	}
 
-	protected static GamePlayManager Game { get { return UnityEngine.Object.FindObjectOfType<GamePlayManager> (); } }
+	protected static GamePlayManager Game { get { return UIManager.instance.allUIPanelControllers.OfType<GamePlayManager> ().Single (); } }
+
+	/// <summary>
+	/// Steps frames until the condition holds, for at most the given seconds.
+	/// </summary>
+	protected static bool WaitUntil(Func<bool> condition, float seconds){
+		for (int frame = 0; frame < seconds * 60 && !condition (); frame++) {
+			EngineLoop.Step ();
+		}
+		return condition ();
+	}
 
 	/// <summary>
 	/// Holds the press so the line falls short of the target by the given share of it (negative:
 	/// overshoots), then waits for the result.
 	/// </summary>
-	protected void Stretch(float shortBy, float wait = 6){
+	protected void Stretch(float shortBy, float wait = 8){
 		float length = Get<float> (Game, "puzzleLineLengh"), max = Get<float> (Game, "maxLength");
 		int frames = Mathf.RoundToInt ((1 - shortBy) * length * 120 / max);
 		host.Run ("press");
