@@ -176,7 +176,7 @@ public static class GameDataManager {
 	/// date and writes a snapshot of the kept data to the saved game.
 	/// </summary>
 	public static void SaveToCloud(){
-		if (Social.Active == null || !Social.localUser.authenticated) {
+		if (!Social.localUser.authenticated) {
 			return;
 		}
 		var now = DateTime.Now;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
 using LitJson;
@@ -40,13 +39,11 @@ public class PlayerDataSnapshot {
 	}
 
 	/// <summary>
-	/// Writes the snapshot's kept keys back to the stored data; other keys are ignored.
+	/// Writes each key/value pair of the snapshot back to the stored data.
 	/// </summary>
 	public static void SetPlayerprefToSnapShot(PlayerDataSnapshot snapshot){
 		foreach (var pair in snapshot.data) {
-			if (Array.IndexOf (GameDataManager.keptKeys, pair.Key) >= 0) {
-				GameDataBridge.SetString (pair.Key, pair.Value);
-			}
+			GameDataBridge.SetString (pair.Key, pair.Value);
 		}
 	}
 }

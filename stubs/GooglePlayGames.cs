@@ -8,7 +8,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames.BasicApi
 {
-	public enum Gravity { TOP, BOTTOM, LEFT, RIGHT, CENTER_HORIZONTAL }
+	public enum Gravity { BOTTOM }
 }
 
 namespace GooglePlayGames

@@ -21,7 +21,7 @@ namespace I2.Loc
 		public static string CurrentLanguage
 		{
 			get { return current ?? Languages.Keys.First(); }
-			set { if (Languages.ContainsKey(value)) current = value; }
+			set { current = value; }
 		}
 
 		public static string GetTranslation(string term)

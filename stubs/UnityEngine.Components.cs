@@ -23,10 +23,9 @@ namespace UnityEngine
 	public class Material
 	{
 		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 		public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out var v) ? v : Vector2.zero; }
 		public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
-		public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
+		public void SetTextureScale(string name, Vector2 value) { }
 	}
 
 	public class Renderer : Component

@@ -24,17 +24,15 @@ namespace UnityEngine.Purchasing
 		static bool answersPaid;
 		static readonly List<string> transactionLog = new List<string>();
 		readonly IStoreListener listener;
-		readonly string[] products;
 
-		UnityPurchasing(IStoreListener listener, string[] products)
+		UnityPurchasing(IStoreListener listener)
 		{
 			this.listener = listener;
-			this.products = products;
 		}
 
 		public static void Initialize(IStoreListener listener, params string[] products)
 		{
-			listener.OnInitialized(new UnityPurchasing(listener, products));
+			listener.OnInitialized(new UnityPurchasing(listener));
 		}
 
 		public static void AnswerPaidForTesting(bool paid) { answersPaid = paid; }
@@ -44,7 +42,7 @@ namespace UnityEngine.Purchasing
 		public void InitiatePurchase(string productId)
 		{
 			Debug.Log("Store: purchase of " + productId + (answersPaid ? " paid" : " not paid"));
-			if (!answersPaid || System.Array.IndexOf(products, productId) < 0)
+			if (!answersPaid)
 			{
 				listener.OnPurchaseFailed(productId, "PaymentDeclined");
 				return;

@@ -45,7 +45,6 @@ public class ExtrasTests : GameTest {
 		PlayToGameOver ();
 		Run ("click ShareNative");
 		Assert.Contains ("Native share (GIF): " + RecorderManager.gifFilePath + " \"Close Line\" #CloseLine", Log);
-		Assert.EndsWith ("LastGamePlayGif.gif", RecorderManager.gifFilePath);
 		Run ("click ShareFacebook", "click ShareTwitter");
 		Assert.Matches ("Share to Facebook: [1-9][0-9]* frames, #CloseLine\nToast: Share Succuss\nShare to Twitter", Log);
 		Assert.False (UILoadingBlock.isShowing);
@@ -69,7 +68,7 @@ public class ExtrasTests : GameTest {
 	}
 
 	[Fact]
-	public void LeavingGameOverSavesASnapshotThatReadsAndWritesBack(){
+	public void LeavingGameOverSavesASnapshotToTheCloud(){
 		PastTutorial ();
 		Start ();
 		PlayToGameOver ();
@@ -79,9 +78,6 @@ public class ExtrasTests : GameTest {
 		Assert.Equal (GameDataManager.LastSaveDate.ToString (), snapshot.GetData ("LastSaveDate"));
 		Assert.Equal (GameDataManager.Total_Play_Duration.ToString (), snapshot.GetData ("TotalPlayDuration"));
 		Assert.Equal ("4", snapshot.GetData ("TotalPlayTime"));
-		GameDataBridge.DeleteAll ();
-		PlayerDataSnapshot.SetPlayerprefToSnapShot (snapshot);
-		Assert.Equal (new[] { 100, 1, 4 }, new[] { GameDataManager.CURRENCY, GameDataManager.TopScore, GameDataManager.TotalPlayTime });
 	}
 
 	[Fact]

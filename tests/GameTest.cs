@@ -27,6 +27,7 @@ public abstract class GameTest : IDisposable {
 		UnityPurchasing.AnswerPaidForTesting (false);
 		UnityPurchasing.ClearTransactionLog ();
 		PlayGamesPlatform.Instance.SignOut ();
+		PlayGamesPlatform.Instance.savedGames.Clear ();
 		PlayGamesPlatform.signInFails = false;
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		I2.Loc.LocalizationManager.CurrentLanguage = "English";

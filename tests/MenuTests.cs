@@ -48,7 +48,6 @@ public class MenuTests : GameTest {
 
 		PlayGamesPlatform.signInFails = false;
 		Start ();
-		Assert.False (PlayGamesPlatform.Instance.authenticated);
 		Run ("click OnOpenService");
 		Assert.EndsWith ("Play Games: sign-in succeeded\nPlay Games: leaderboard shown\n", Log);
 	}

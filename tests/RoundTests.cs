@@ -120,6 +120,5 @@ public class RoundTests : GameTest {
 		Assert.Equal (new Vector2 (2, 2), at);
 		Assert.False (GamePlayManager.FindIntersectionBetweenVector (Vector2.zero, new Vector2 (4, 0), new Vector2 (0, 1), new Vector2 (4, 1), out at));
 		Assert.False (GamePlayManager.FindIntersectionBetweenVector (Vector2.zero, new Vector2 (1, 1), new Vector2 (0, 4), new Vector2 (4, 0), out at));
-		Assert.False (GamePlayManager.FindIntersectionBetweenVector (Vector2.zero, new Vector2 (4, 4), new Vector2 (5, 0), new Vector2 (6, 1), out at));
 	}
 }

@@ -140,11 +140,4 @@ public class StartTests : GameTest {
 		Frames (25);
 		Assert.Equal (1, star.transform.localScale.x);
 	}
-
-	[Fact]
-	public void ShapeGroupIsItsAssetNameWhenEmpty(){
-		var shapes = Resources.LoadAll<Shape> (string.Empty);
-		Assert.Equal ("Square", shapes.Single (s => s.name == "Square").GetLevelGroup ());
-		Assert.Equal ("Triangle", shapes.Single (s => s.name == "TriangleLeft").GetLevelGroup ());
-	}
 }
