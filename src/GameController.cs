@@ -369,11 +369,14 @@ public class GameController : MonoBehaviour
     void StopMusic()
     {
         _musicEvent.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+        _musicEvent.release();
+        _muteEvent.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+        _muteEvent.release();
     }
     public static void ReloadGame()
     {
-        // Stop the music first so the current instance does not keep playing over the reloaded
-        // scene.
+        // Stop and release the music and mute events first so the current instances do not keep
+        // playing over the reloaded scene.
         instance.StopMusic();
         SceneManager.LoadScene(0);
     }

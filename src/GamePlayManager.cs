@@ -258,9 +258,11 @@ public partial class GamePlayManager : UIPanelController
         playedShapeName.Clear();
     }
 
+    private Coroutine gamePlayState;
+
     public Coroutine StartGame()
     {
-        return StartCoroutine(GamePlayState());
+        return gamePlayState = StartCoroutine(GamePlayState());
     }
 
     public void SetReviveState(ReviveState state)
@@ -970,9 +972,9 @@ public partial class GamePlayManager : UIPanelController
 
             float angle = GetAngleBetweenTwoVector(v1, v2);
             float progress = 0;
-            // Each corner's rotation time scales with the turn angle, the share of length still
-            // left and the target's size relative to maxLength.
-            float duration = angle * roundRotateSpeed * (l_left / l_full) * (puzzleLineLengh / maxLength);
+            // Each corner's rotation time scales with the turn angle's size, the share of length
+            // still left and the target's size relative to maxLength.
+            float duration = Mathf.Abs(angle) * roundRotateSpeed * (l_left / l_full) * (puzzleLineLengh / maxLength);
 
             Vector2 v_left = Vector2.zero;
             while (progress < duration)
@@ -1435,7 +1437,7 @@ public partial class GamePlayManager : UIPanelController
     public void OnBackToHome()
     {
         isGaming = false;
-        StopCoroutine("GamePlayState");
+        StopCoroutine(gamePlayState);
         GameController.ReAwakeApplicationSate();
 
         SetGameObjectFolderActive(false);

@@ -84,14 +84,14 @@ public class MenuUIPanel : UIPanelController {
 	}
 
 	/// <summary>
-	/// The panel is hidden and the flag cleared only after the Hide animation is awaited, so Back
-	/// during it starts another close.
+	/// The flag is cleared before the Hide animation, so Back during it starts no other close; the
+	/// panel is hidden once the animation is over.
 	/// </summary>
 	IEnumerator CloseRemoveAdsPanel(){
+		isOpenRemoveAds = false;
 		yield return removeAdsPanelAnimation.Play ("Hide");
 
 		removeAdsPanelAnimation.gameObject.SetActive (false);
-		isOpenRemoveAds = false;
 	}
 
 	public void OnOpenService(){

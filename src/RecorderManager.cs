@@ -130,7 +130,8 @@ public class RecorderManager : MonoBehaviour {
 	private void OnShareComplete(Result result)
 	{
 		UILoadingBlock.CloseLoadingBlock();
-		CM_APIController.ShowToastMessage("Share Succuss");
+		if (result.IsSucceeded)
+			CM_APIController.ShowToastMessage("Share Succuss");
 	}
 
 	void OnDestroy(){

@@ -12,6 +12,7 @@ namespace FMOD.Studio
 		internal string path;
 		public void start() { FMODUnity.RuntimeManager.playing.Add(this); }
 		public void stop(STOP_MODE mode) { FMODUnity.RuntimeManager.playing.Remove(this); }
+		public void release() { }
 		public void getParameter(string name, out ParameterInstance instance) { instance = new ParameterInstance { name = name }; }
 		public override string ToString() { return path; }
 	}

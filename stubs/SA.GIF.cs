@@ -1,6 +1,6 @@
 // Stand-in for the GIF recording plugin (SA.GIF, SA.Common.Models), a renderer's capture: nothing is
 // captured or encoded. The recorder counts the frames it would keep, Save reports pre-processing,
-// progress from 0 to 1 and the file's path, and a share calls back at once.
+// progress from 0 to 1 and the file's path, and a share calls back at once, failed while offline.
 using System;
 using System.IO;
 using UnityEngine;
@@ -8,7 +8,11 @@ using UnityEngine.UI;
 
 namespace SA.Common.Models
 {
-	public class Result { }
+	public class Result
+	{
+		public bool IsSucceeded { get; }
+		public Result(bool isSucceeded) { IsSucceeded = isSucceeded; }
+	}
 }
 
 namespace SA.GIF
@@ -66,7 +70,7 @@ namespace SA.GIF
 		static void Post(string site, Recorder recorder, string text, Action<SA.Common.Models.Result> callback)
 		{
 			Debug.Log("Share to " + site + ": " + recorder.FrameCount + " frames, " + text);
-			callback(new SA.Common.Models.Result());
+			callback(new SA.Common.Models.Result(Application.internetReachability != NetworkReachability.NotReachable));
 		}
 	}
 }

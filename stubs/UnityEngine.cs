@@ -196,9 +196,9 @@ namespace UnityEngine
 			return coroutine;
 		}
 
-		public void StopCoroutine(string methodName)
+		public void StopCoroutine(Coroutine routine)
 		{
-			foreach (var c in EngineLoop.coroutines.Where(c => c.owner == this && c.methodName == methodName)) c.stopped = true;
+			routine.stopped = true;
 		}
 
 		public void StopAllCoroutines()
@@ -220,7 +220,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
-		internal readonly string methodName;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done, stopped;
 		object waitingFor;
@@ -230,8 +229,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
-			var typeName = routine.GetType().Name;
-			methodName = typeName.Contains('>') ? typeName.Substring(1, typeName.IndexOf('>') - 1) : typeName;
 			stack.Push(routine);
 		}
 

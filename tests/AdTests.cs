@@ -83,7 +83,7 @@ public class AdTests : GameTest {
 		Assert.Equal (0, Count ("Ads: interstitial ad playing"));
 		Run ("click OnPlayButton", "wait 1.2");
 		Stretch (-0.3f, 0);
-		Assert.True (WaitUntil (() => LoadingShows, 2));
+		Assert.True (WaitUntil (() => LoadingShows, 4));
 		Assert.Equal (1, Count ("Ads: interstitial ad playing"));
 		Assert.True (WaitUntil (() => GameObject.Find ("*GameOver") != null, 2));
 	}

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using GooglePlayGames;
 using PelteVex;
 using UnityEngine;
@@ -34,12 +35,12 @@ public class ExtrasTests : GameTest {
 		Stretch (0, 0);
 		Assert.True (WaitUntil (() => Text ("AddText") == "Perfecto + 5", 3));
 		host.Wait (6);
-		Stretch (-0.3f, 1);
-		Assert.Equal ("¡Nuevo récord!", Get<UIJuicyText> (Game, "noGameOverText").textComponent.text);
+		Stretch (-0.3f, 0);
+		Assert.True (WaitUntil (() => Get<UIJuicyText> (Game, "noGameOverText").textComponent.text == "¡Nuevo récord!", 3));
 	}
 
 	[Fact]
-	public void SharesHandOnTheGifAndSocialSharesEndInAToast(){
+	public void SharesHandOnTheGifAndSucceededSocialSharesEndInAToast(){
 		PastTutorial ();
 		Start ();
 		PlayToGameOver ();
@@ -47,6 +48,11 @@ public class ExtrasTests : GameTest {
 		Assert.Contains ("Native share (GIF): " + RecorderManager.gifFilePath + " \"Close Line\" #CloseLine", Log);
 		Run ("click ShareFacebook", "click ShareTwitter");
 		Assert.Matches ("Share to Facebook: [1-9][0-9]* frames, #CloseLine\nToast: Share Succuss\nShare to Twitter", Log);
+		Assert.False (UILoadingBlock.isShowing);
+
+		Application.internetReachability = NetworkReachability.NotReachable;
+		Run ("click ShareFacebook");
+		Assert.Equal (2, Regex.Matches (Log, "Toast: Share Succuss").Count);
 		Assert.False (UILoadingBlock.isShowing);
 	}
 

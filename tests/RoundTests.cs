@@ -39,6 +39,26 @@ public class RoundTests : GameTest {
 	}
 
 	[Fact]
+	public void AnExactLineBendsAroundCornersTurningEitherWayToTheOutlinesEnd(){
+		PastTutorial ();
+		Random.InitState (0);
+		Start ();
+		Run ("click OnPlayButton", "wait 1.2");
+		var playerLine = GameObject.Find ("PlayerLine").GetComponent<LineRenderer> ();
+		var shapes = new List<string> ();
+		for (int round = 0; round < 4; round++) {
+			Stretch (0, 0);
+			Assert.True (WaitUntil (() => GameObject.Find ("Star0") != null, 3));
+			shapes.Add (Get<Shape> (Game, "lastShape").name);
+			var outline = Get<Vector3[]> (Game, "puzzleLineVertics");
+			Assert.Equal (0, Vector3.Distance (outline [outline.Length - 1], playerLine.GetPosition (playerLine.positionCount - 1)), 2);
+			host.Wait (6);
+		}
+		Assert.Contains ("Square", shapes);
+		Assert.Contains ("SquareLeft", shapes);
+	}
+
+	[Fact]
 	public void AGameEndsShortOfTheOkBandAndKeepsItsResults(){
 		Start ();
 		PlayAndDismissTutorial ();
