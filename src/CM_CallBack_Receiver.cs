@@ -23,12 +23,12 @@ public class CM_CallBack_Receiver : MonoBehaviour {
 	/** Func **/
 
 	public void OnAllow( string permission ) {
-		IsEverRequest_Photo_Permission = PermissionCheckState.Allow;
+		PhotoPermissionState = PermissionCheckState.Allow;
 	}
 
 	public void OnDeny( string permission ) {
 		UILoadingBlock.CloseLoadingBlock();
-		IsEverRequest_Photo_Permission = PermissionCheckState.Deny;
+		PhotoPermissionState = PermissionCheckState.Deny;
 		CM_APIController.ShowToastMessage("Please accept the permission to use the sharing feature.");
 	}
 
@@ -37,11 +37,11 @@ public class CM_CallBack_Receiver : MonoBehaviour {
 	/// </summary>
 	public void OnDenyAndNeverAskAgain( string permission ) {
 		UILoadingBlock.CloseLoadingBlock();
-		IsEverRequest_Photo_Permission = PermissionCheckState.Never;
+		PhotoPermissionState = PermissionCheckState.Never;
 	}
 
 	/** Property **/
-	public static PermissionCheckState IsEverRequest_Photo_Permission{
+	public static PermissionCheckState PhotoPermissionState{
 		// Defaults to 0 (None) when the key has never been written.
 		get{ return (PermissionCheckState)GameDataBridge.GetInt(PP_PermissionCheckState, 0); }
 		set{ GameDataBridge.SetInt(PP_PermissionCheckState, (int)value); }

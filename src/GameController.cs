@@ -66,7 +66,7 @@ public class GameController : MonoBehaviour
     [SerializeField] private string _eventParamKey = "State";
     [SerializeField] private string _muteParamKey = "MusicLevel";
 
-    public static void ReAwakeApplicationSate()
+    public static void ReAwakeApplicationState()
     {
         instance.StartCoroutine(instance.ApplicationStateMachine());
     }

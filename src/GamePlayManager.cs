@@ -63,8 +63,8 @@ public partial class GamePlayManager : UIPanelController
     private float maxLength;
     private float minLength;
 
-    private float puzzleLineLengh;
-    private Vector3[] puzzleLineVertics;
+    private float puzzleLineLength;
+    private Vector3[] puzzleLineVertices;
 
     private float inputDuration;
     private const float inputDurationMax = 2f;
@@ -129,7 +129,7 @@ public partial class GamePlayManager : UIPanelController
     private int adsCD_Max = 4;
     private bool isBlockAds;
     private bool isContinueAdsComplete;
-    private bool isNoramlAdsComplete;
+    private bool isNormalAdsComplete;
 
     #endregion Revive
 
@@ -141,7 +141,7 @@ public partial class GamePlayManager : UIPanelController
 
     #endregion SFX
 
-    private int lastShapeDiffuculty;
+    private int lastShapeDifficulty;
     private Shape lastShape;
 
     [SerializeField] private AnimationCurve tailEaseCurve;
@@ -380,7 +380,7 @@ public partial class GamePlayManager : UIPanelController
             if (adsCD >= adsCD_Max)
             {
                 adsCD = 0;
-                yield return StartCoroutine(NormalAdSate());
+                yield return StartCoroutine(NormalAdState());
             }
         }
 
@@ -411,13 +411,13 @@ public partial class GamePlayManager : UIPanelController
         GameController.SetMute(GameDataManager.IsAudioMute);
     }
 
-    private IEnumerator NormalAdSate()
+    private IEnumerator NormalAdState()
     {
         UILoadingBlock.OpenLoadingBlock();
-        isNoramlAdsComplete = false;
+        isNormalAdsComplete = false;
         GameController.SetMute(true);
         AdFactory.Instance.ShowInterstitialAds(OnNormalAdComplete);
-        while (!isNoramlAdsComplete)
+        while (!isNormalAdsComplete)
             yield return null;
 
         UILoadingBlock.CloseLoadingBlock();
@@ -439,7 +439,7 @@ public partial class GamePlayManager : UIPanelController
 
     private void OnNormalAdComplete(AdFactory.RewardResult result)
     {
-        isNoramlAdsComplete = true;
+        isNormalAdsComplete = true;
     }
 
     private void RegistGameData(int gameTotalCurrencyEarns, int gameScore)
@@ -501,15 +501,15 @@ public partial class GamePlayManager : UIPanelController
 
     private void PlayerInputLineView(float length)
     {
-        Vector3[] vertics = new[] { Vector3.zero, Vector3.up * length };
+        Vector3[] vertices = new[] { Vector3.zero, Vector3.up * length };
 
-        SetLineView(playerLine, vertics);
+        SetLineView(playerLine, vertices);
     }
 
-    private void SetLineView(LineRenderer line, Vector3[] vertics)
+    private void SetLineView(LineRenderer line, Vector3[] vertices)
     {
-        line.positionCount = vertics.Length;
-        line.SetPositions(vertics);
+        line.positionCount = vertices.Length;
+        line.SetPositions(vertices);
     }
 
     private float GenerateShapeLength(float min, float max)
@@ -587,10 +587,10 @@ public partial class GamePlayManager : UIPanelController
 
     private void CreatePuzzle()
     {
-        puzzleLineVertics = GeneratePuzzleShape();
+        puzzleLineVertices = GeneratePuzzleShape();
         // The outline is drawn offset by half the combined line widths, so the player's line lies
         // alongside it rather than on top of it.
-        DrawPuzzleShape(puzzleLineVertics, (playerLine.startWidth + puzzleLine.startWidth) / 2);
+        DrawPuzzleShape(puzzleLineVertices, (playerLine.startWidth + puzzleLine.startWidth) / 2);
         DrawOkShape();
 
         // Trim must run before CloseShape. It matches okLine points from index 1 onward, and
@@ -598,14 +598,14 @@ public partial class GamePlayManager : UIPanelController
         TrimPuzzleShape();
         CloseShape();
 
-        camCenter = GetShapeRectangleCenter(puzzleLineVertics);
+        camCenter = GetShapeRectangleCenter(puzzleLineVertices);
 
-        float height = GetShapeHeight(puzzleLineVertics);
+        float height = GetShapeHeight(puzzleLineVertices);
         // Half the shape height minus 20, used to move the score texts above the shape and the
         // combo text and stars below it.
         float topIn = (height - 20) * 0.5f;
-        Vector3 shapeRectCenter = GetShapeRectangleCenter(puzzleLineVertics);
-        Vector3 middlePointUp = GetShapeRectangleCenter(puzzleLineVertics);
+        Vector3 shapeRectCenter = GetShapeRectangleCenter(puzzleLineVertices);
+        Vector3 middlePointUp = GetShapeRectangleCenter(puzzleLineVertices);
         Vector3 dirShiftUp = middlePointUp - shapeRectCenter;
         deltaShiftUp = (topIn + dirShiftUp.y) * Vector2.up;
         deltaShiftDown = (topIn - dirShiftUp.y) * Vector2.down;
@@ -628,26 +628,26 @@ public partial class GamePlayManager : UIPanelController
     private Vector3[] GeneratePuzzleShape()
     {
         if (gameCurrencyEarns == 0)
-            lastShapeDiffuculty = 0;
+            lastShapeDifficulty = 0;
 
         Vector3[] points = new Vector3[0];
 
         Shape shape = GetLevelShape(gameScore);
         lastShape = shape;
 
-        puzzleLineLengh = rawSquareL;
+        puzzleLineLength = rawSquareL;
 
         points = shape.points;
 
         Vector2 scaleRange = GetLineLengthRange(points);
-        puzzleLineLengh = GenerateShapeLength(scaleRange.x, scaleRange.y);
+        puzzleLineLength = GenerateShapeLength(scaleRange.x, scaleRange.y);
 
         float _width = 2;
 
         puzzleLine.startWidth = _width;
         puzzleLine.endWidth = _width;
 
-        points = ScaleShape(NormalizeShape(points), puzzleLineLengh);
+        points = ScaleShape(NormalizeShape(points), puzzleLineLength);
 
         return points;
     }
@@ -855,8 +855,8 @@ public partial class GamePlayManager : UIPanelController
         // The ok segment covers the okRange share of the outline, measured backward from the end
         // point. With a total of 40 and okRange 0.1, the last 4 units are marked.
         float margin = total * okRange;
-        List<Vector3> okVertics = new List<Vector3>();
-        okVertics.Add(puzzleLine.GetPosition(puzzleLine.positionCount - 1) - puzzleLine.startWidth * 0.5f * Vector3.right);
+        List<Vector3> okVertices = new List<Vector3>();
+        okVertices.Add(puzzleLine.GetPosition(puzzleLine.positionCount - 1) - puzzleLine.startWidth * 0.5f * Vector3.right);
         for (int i = puzzleLine.positionCount - 2; i > 0; i--) 
         {
             dif = puzzleLine.GetPosition(i) - puzzleLine.GetPosition(i + 1);
@@ -865,12 +865,12 @@ public partial class GamePlayManager : UIPanelController
             // partway along its length.
             if (margin > mag)
             {
-                okVertics.Add(puzzleLine.GetPosition(i));
+                okVertices.Add(puzzleLine.GetPosition(i));
                 margin -= mag;
             }
             else
             {
-                okVertics.Add(puzzleLine.GetPosition(i + 1) + dif.normalized * margin);
+                okVertices.Add(puzzleLine.GetPosition(i + 1) + dif.normalized * margin);
                 margin = 0;
                 break;
             }
@@ -878,9 +878,9 @@ public partial class GamePlayManager : UIPanelController
 
         // The first ok point is replaced with position 0, which equals the closing point of the
         // closed outline. This drops the half-width shift applied above.
-        okVertics[0] = puzzleLine.GetPosition(0);
-        okLine.positionCount = okVertics.Count;
-        okLine.SetPositions(okVertics.ToArray());
+        okVertices[0] = puzzleLine.GetPosition(0);
+        okLine.positionCount = okVertices.Count;
+        okLine.SetPositions(okVertices.ToArray());
         okLine.material.SetTextureScale("_MainTex", new Vector2(0.6f * (1 - okRange), 1));
         okLine.startWidth = puzzleLine.startWidth * 1;
         okLine.endWidth = puzzleLine.endWidth * 1;
@@ -939,9 +939,9 @@ public partial class GamePlayManager : UIPanelController
     {
         // Within the tolerance the input is snapped onto the target. Since inputLength =
         // maxLength*duration/2, setting duration = 2*L/maxLength makes inputLength equal
-        // puzzleLineLengh exactly.
-        if (Mathf.Abs(inputLength - puzzleLineLengh) <= acceptableRange * maxLength)
-            inputDuration = (maxLength / maxLength ) * puzzleLineLengh / maxLength * 2;
+        // puzzleLineLength exactly.
+        if (Mathf.Abs(inputLength - puzzleLineLength) <= acceptableRange * maxLength)
+            inputDuration = (maxLength / maxLength ) * puzzleLineLength / maxLength * 2;
 
         yield return StartCoroutine(ResultLineViewAnimation());
 
@@ -955,7 +955,7 @@ public partial class GamePlayManager : UIPanelController
         float l_full = inputLength;
         // The player's line is bent around each outline corner in turn, as long as some of its
         // length remains past that corner.
-        for (int i = 1; i < puzzleLineVertics.Length; i++)
+        for (int i = 1; i < puzzleLineVertices.Length; i++)
         {
             float l_left = l_full - GetPuzzleLinePartialLength(i);
             if (l_left <= 0)
@@ -964,9 +964,9 @@ public partial class GamePlayManager : UIPanelController
             FMODUnity.RuntimeManager.PlayOneShot(bendSfx);
 
             bool isNoFirstPoint = i - 2 < 0;
-            Vector3 p2 = puzzleLineVertics[i],
-                p1 = puzzleLineVertics[i - 1],
-                p0 = !isNoFirstPoint ? puzzleLineVertics[i - 2] : Vector3.zero;
+            Vector3 p2 = puzzleLineVertices[i],
+                p1 = puzzleLineVertices[i - 1],
+                p0 = !isNoFirstPoint ? puzzleLineVertices[i - 2] : Vector3.zero;
             Vector3 v2 = p2 - p1,
                 v1 = !isNoFirstPoint ? p1 - p0 : Vector3.up;
 
@@ -974,14 +974,14 @@ public partial class GamePlayManager : UIPanelController
             float progress = 0;
             // Each corner's rotation time scales with the turn angle's size, the share of length
             // still left and the target's size relative to maxLength.
-            float duration = Mathf.Abs(angle) * roundRotateSpeed * (l_left / l_full) * (puzzleLineLengh / maxLength);
+            float duration = Mathf.Abs(angle) * roundRotateSpeed * (l_left / l_full) * (puzzleLineLength / maxLength);
 
             Vector2 v_left = Vector2.zero;
             while (progress < duration)
             {
                 List<Vector3> points = new List<Vector3>();
                 for (int j = 0; j < i; j++)
-                    points.Add(puzzleLineVertics[j]);
+                    points.Add(puzzleLineVertices[j]);
 
                 if (progress == duration) break;
 
@@ -995,13 +995,13 @@ public partial class GamePlayManager : UIPanelController
 
                 float _l_left = l_left;
 
-                Vector2 a0 = puzzleLineVertics[i - 1],
+                Vector2 a0 = puzzleLineVertices[i - 1],
                     a1 = a0 + v_left;
 
-                for (int j = i + 1; j < puzzleLineVertics.Length; j++)
+                for (int j = i + 1; j < puzzleLineVertices.Length; j++)
                 {
-                    Vector2 b0 = puzzleLineVertics[j - 1],
-                        b1 = puzzleLineVertics[j];
+                    Vector2 b0 = puzzleLineVertices[j - 1],
+                        b1 = puzzleLineVertices[j];
 
                     // Hits exactly on an outline vertex are ignored, so the line is only
                     // redirected where it crosses the inside of an edge.
@@ -1016,14 +1016,14 @@ public partial class GamePlayManager : UIPanelController
                         a0 = intersection;
                         a1 = a0 + next * _l_left;
 
-                        if (j + 1 < puzzleLineVertics.Length)
+                        if (j + 1 < puzzleLineVertices.Length)
                         {
-                            intersection = puzzleLineVertics[j];
+                            intersection = puzzleLineVertices[j];
                             _d = intersection - a0;
                             _l_left -= _d.magnitude;
 
                             Vector2 cur;
-                            Vector3 nex = puzzleLineVertics[j + 1] - puzzleLineVertics[j];
+                            Vector3 nex = puzzleLineVertices[j + 1] - puzzleLineVertices[j];
                             cur = nex.normalized;
 
                             points.Add(intersection);
@@ -1048,12 +1048,12 @@ public partial class GamePlayManager : UIPanelController
 
     private float GetPuzzleLinePartialLength(int index)
     {
-        if (index < 1 || index >= puzzleLineVertics.Length)
+        if (index < 1 || index >= puzzleLineVertices.Length)
             throw new Exception("index invalid");
 
         float length = 0;
         for (int i = 1; i < index; i++)
-            length += (puzzleLineVertics[i] - puzzleLineVertics[i - 1]).magnitude;
+            length += (puzzleLineVertices[i] - puzzleLineVertices[i - 1]).magnitude;
 
         return length;
     }
@@ -1086,9 +1086,9 @@ public partial class GamePlayManager : UIPanelController
     {
         ResetTextLevel();
 
-        float delta = puzzleLineLengh - inputLength;
-        float deltaRatio = delta / puzzleLineLengh;
-        bool superClose = Mathf.Abs(inputLength - puzzleLineLengh) < acceptableRange * maxLength;
+        float delta = puzzleLineLength - inputLength;
+        float deltaRatio = delta / puzzleLineLength;
+        bool superClose = Mathf.Abs(inputLength - puzzleLineLength) < acceptableRange * maxLength;
         // A positive ratio means the line fell short and a negative one means it overshot. Target
         // 8 with input 7.6 gives 0.05; a snapped result counts as 0.
         float fixRatio = superClose ? 0 : deltaRatio;
@@ -1179,9 +1179,9 @@ public partial class GamePlayManager : UIPanelController
             // From the second consecutive non-ok result on, the round's points are doubled.
             addPoint *= 2;
 
-            float comboTextSuckDruation = 0.5f;
-            comboText.rectTransform.DOAnchorPos(addTextPos, comboTextSuckDruation).SetEase(Ease.InBack);
-            yield return new WaitForSeconds(comboTextSuckDruation);
+            float comboTextSuckDuration = 0.5f;
+            comboText.rectTransform.DOAnchorPos(addTextPos, comboTextSuckDuration).SetEase(Ease.InBack);
+            yield return new WaitForSeconds(comboTextSuckDuration);
 
             comboText.ClearTextInstant();
             PlayTextSound();
@@ -1200,9 +1200,9 @@ public partial class GamePlayManager : UIPanelController
             yield return new WaitForSeconds(0.2f);
         }
 
-        float addTextSuckDruation = 0.3f;
-        addText.rectTransform.DOAnchorPos(scoreTextPos, addTextSuckDruation).SetEase(Ease.InCubic);
-        yield return new WaitForSeconds(addTextSuckDruation);
+        float addTextSuckDuration = 0.3f;
+        addText.rectTransform.DOAnchorPos(scoreTextPos, addTextSuckDuration).SetEase(Ease.InCubic);
+        yield return new WaitForSeconds(addTextSuckDuration);
         addText.ClearTextInstant();
 
         gameScore += addPoint;
@@ -1304,8 +1304,8 @@ public partial class GamePlayManager : UIPanelController
         if (isTopScore)
             newRecordVfx.Play();
 
-        float delta = puzzleLineLengh - inputLength;
-        float deltaRatio = delta / puzzleLineLengh;
+        float delta = puzzleLineLength - inputLength;
+        float deltaRatio = delta / puzzleLineLength;
 
         int key_min, key_max;
         key_min = 1;
@@ -1313,9 +1313,9 @@ public partial class GamePlayManager : UIPanelController
 
         string[] no_keys = { "almost_", "no_", "over_" };
         string no_key;
-        if (inputLength > puzzleLineLengh)
+        if (inputLength > puzzleLineLength)
         {
-            float _d = inputLength - puzzleLineLengh;
+            float _d = inputLength - puzzleLineLength;
             if (_d < maxLength * 0.05f)
                 no_key = no_keys[0];
             else if (_d < maxLength * 0.1f)
@@ -1327,7 +1327,7 @@ public partial class GamePlayManager : UIPanelController
         {
             // When short, the distance is measured to the start of the ok zone, not to the full
             // target. Under 5% of maxLength reads as almost, under 10% as no, beyond that as over.
-            float _d = (puzzleLineLengh * (1 - okRange)) - inputLength;
+            float _d = (puzzleLineLength * (1 - okRange)) - inputLength;
             if (_d < maxLength * 0.05f)
                 no_key = no_keys[0];
             else if (_d < maxLength * 0.1f)
@@ -1438,7 +1438,7 @@ public partial class GamePlayManager : UIPanelController
     {
         isGaming = false;
         StopCoroutine(gamePlayState);
-        GameController.ReAwakeApplicationSate();
+        GameController.ReAwakeApplicationState();
 
         SetGameObjectFolderActive(false);
         OnCloseOptionPanel();

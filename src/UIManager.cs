@@ -44,7 +44,7 @@ public class UIManager:MonoBehaviour {
 		PelteVex.CM_LocalNotificationController.smallIcon = "ic_stat_closeline_default";
 		_instance = this;
 		allUIPanelControllers = GetComponentsInChildren<UIPanelController> (true);
-		RegistUIDIctionary ();
+		RegistUIDictionary ();
 		RegistAllButtonEffectedBySkin ();
 	}
 
@@ -52,7 +52,7 @@ public class UIManager:MonoBehaviour {
 		allButtons = GetComponentsInChildren<UIButtonView> (true);
 	}
 
-	void RegistUIDIctionary(){
+	void RegistUIDictionary(){
 		RegistAllChild (canvasRoot.transform);
 	}
 
@@ -143,7 +143,7 @@ public class UIManager:MonoBehaviour {
 
 		var fromUI = GetUITransformByKey (from);
 		var toUI = GetUITransformByKey (to);
-		var actullyfromUI = fromUI;
+		var actualFromUI = fromUI;
 
 		AnimationClip clip = null;
 		bool playbackMode = true;
@@ -152,18 +152,18 @@ public class UIManager:MonoBehaviour {
 			// target exists; a child of "menu" can reuse "menu"'s transition. The top-level parent
 			// itself is never tried.
 			do {
-				string clipFrom = actullyfromUI.name.ToLower();
+				string clipFrom = actualFromUI.name.ToLower();
 				if (!TryGetAnimationClipByName (clipFrom, to, out clip, out playbackMode)) {
-					actullyfromUI = actullyfromUI.parent;
+					actualFromUI = actualFromUI.parent;
 				} else {
-					OpenReletiveUI (fromUI, toUI);
+					OpenRelativeUI (fromUI, toUI);
 					break;
 				}
 
 
-			} while (actullyfromUI.parent != null);
+			} while (actualFromUI.parent != null);
 		} else {
-			OpenReletiveUI (null, toUI);
+			OpenRelativeUI (null, toUI);
 		}
 
 
@@ -180,10 +180,10 @@ public class UIManager:MonoBehaviour {
 		if (clip == null) {
 			ResetUI (toUI);
 		}
-		OpenReletiveParentUI (toUI);
+		OpenRelativeParentUI (toUI);
 		// With the target itself this clears only its "*" sub-screens, leaving it active; its "*"
 		// siblings are hidden.
-		CloseNotReletivePeerUI (toUI);
+		CloseNotRelativePeerUI (toUI);
 		CallAllUIPanelController (from, UIPanelController.State.Close, UIPanelController.Phase.AfterAnimation);
 		CallAllUIPanelController (to, UIPanelController.State.Open, UIPanelController.Phase.AfterAnimation);
 	}
@@ -217,12 +217,12 @@ public class UIManager:MonoBehaviour {
 
 	/// <summary>
 	/// Both screens and their ancestors stay active while the transition plays; the old one is
-	/// hidden afterwards by CloseNotReletivePeerUI.
+	/// hidden afterwards by CloseNotRelativePeerUI.
 	/// </summary>
-	void OpenReletiveUI(Transform from, Transform to){
+	void OpenRelativeUI(Transform from, Transform to){
 		ClearAllUI ();
-		OpenReletiveParentUI (from);
-		OpenReletiveParentUI (to);
+		OpenRelativeParentUI (from);
+		OpenRelativeParentUI (to);
 
 	}
 
@@ -230,17 +230,17 @@ public class UIManager:MonoBehaviour {
 		SetActiveStateAll (canvasRoot.transform, false, false);
 	}
 
-	void OpenReletiveParentUI(Transform activeUI){
+	void OpenRelativeParentUI(Transform activeUI){
 		if (activeUI == null) {
 			return;
 		}
 		activeUI.gameObject.SetActive (true);
 		if (activeUI.parent != null) {
-			OpenReletiveParentUI (activeUI.parent);
+			OpenRelativeParentUI (activeUI.parent);
 		}
 	}
 
-	void CloseNotReletivePeerUI(Transform activeUI){
+	void CloseNotRelativePeerUI(Transform activeUI){
 		Transform parent = activeUI.parent;
 		if (parent == null) {
 			return;
@@ -272,7 +272,7 @@ public class UIManager:MonoBehaviour {
 
 	void CallAllUIPanelController(string key, UIPanelController.State state, UIPanelController.Phase phase){
 		foreach (var uiPanelController in allUIPanelControllers) {
-			uiPanelController.RecieveCall (key, state, phase);
+			uiPanelController.ReceiveCall (key, state, phase);
 		}
 	}
 

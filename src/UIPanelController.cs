@@ -11,7 +11,7 @@ public class UIPanelController : MonoBehaviour {
 
 	public UIPanelContent[] contents{ get; private set;}
 
-	public void RecieveCall(string uiKey, State state, Phase phase){
+	public void ReceiveCall(string uiKey, State state, Phase phase){
 		if (phase == Phase.BeforeAnimation) {
 			if (state == State.Open) {
 				OnBeforeOpenUIRaw (uiKey);
@@ -61,9 +61,9 @@ public class UIPanelController : MonoBehaviour {
 	/// InitAllUIPanelController must run before the first switch reaches this panel.
 	/// </summary>
 	public void BeforeInit(){
-		var contottents = new List<UIPanelContent> ();
-		contottents.AddRange (GetRelativeContent (transform));
-		contents = contottents.ToArray ();
+		var contentList = new List<UIPanelContent> ();
+		contentList.AddRange (GetRelativeContent (transform));
+		contents = contentList.ToArray ();
 		Init ();
 	}
 

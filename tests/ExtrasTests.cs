@@ -60,7 +60,7 @@ public class ExtrasTests : GameTest {
 	public void PermissionAnswersAreKeptAndDenialsCloseTheLoadingBlock(){
 		Start ();
 		Run ("send CM_CallBack_Receiver OnAllow photo");
-		Assert.Equal (CM_CallBack_Receiver.PermissionCheckState.Allow, CM_CallBack_Receiver.IsEverRequest_Photo_Permission);
+		Assert.Equal (CM_CallBack_Receiver.PermissionCheckState.Allow, CM_CallBack_Receiver.PhotoPermissionState);
 		UILoadingBlock.OpenLoadingBlock ();
 		Run ("send CM_CallBack_Receiver OnDeny photo");
 		Assert.False (UILoadingBlock.isShowing);
@@ -69,7 +69,7 @@ public class ExtrasTests : GameTest {
 		Run ("wait 0.5", "send CM_CallBack_Receiver OnDenyAndNeverAskAgain photo");
 		Assert.False (UILoadingBlock.isShowing);
 		Start ();
-		Assert.Equal (CM_CallBack_Receiver.PermissionCheckState.Never, CM_CallBack_Receiver.IsEverRequest_Photo_Permission);
+		Assert.Equal (CM_CallBack_Receiver.PermissionCheckState.Never, CM_CallBack_Receiver.PhotoPermissionState);
 		Assert.Single (Log.Split ("Toast:"), s => s.Contains ("Please accept"));
 	}
 

@@ -84,7 +84,7 @@ public abstract class GameTest : IDisposable {
 	/// overshoots), then waits for the result.
 	/// </summary>
 	protected void Stretch(float shortBy, float wait = 8){
-		float length = Get<float> (Game, "puzzleLineLengh"), max = Get<float> (Game, "maxLength");
+		float length = Get<float> (Game, "puzzleLineLength"), max = Get<float> (Game, "maxLength");
 		int frames = Mathf.RoundToInt ((1 - shortBy) * length * 120 / max);
 		host.Run ("press");
 		for (int i = 1; i < frames; i++) {

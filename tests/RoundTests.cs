@@ -28,7 +28,7 @@ public class RoundTests : GameTest {
 		Run ("press", "wait 0.98");
 		var playerLine = GameObject.Find ("PlayerLine").GetComponent<LineRenderer> ();
 		Assert.Equal (max / 2, playerLine.GetPosition (1).y, 0);
-		host.Wait (Get<float> (Game, "puzzleLineLengh") * 2 / max - 1);
+		host.Wait (Get<float> (Game, "puzzleLineLength") * 2 / max - 1);
 		Run ("release");
 		Assert.True (WaitUntil (() => playerLine.positionCount > 3, 1));
 		Assert.True (WaitUntil (() => Enumerable.Range (0, 5).All (i => GameObject.Find ("Star" + i) != null), 2));
@@ -50,7 +50,7 @@ public class RoundTests : GameTest {
 			Stretch (0, 0);
 			Assert.True (WaitUntil (() => GameObject.Find ("Star0") != null, 3));
 			shapes.Add (Get<Shape> (Game, "lastShape").name);
-			var outline = Get<Vector3[]> (Game, "puzzleLineVertics");
+			var outline = Get<Vector3[]> (Game, "puzzleLineVertices");
 			Assert.Equal (0, Vector3.Distance (outline [outline.Length - 1], playerLine.GetPosition (playerLine.positionCount - 1)), 2);
 			host.Wait (6);
 		}
