@@ -133,7 +133,7 @@ public class GameController : MonoBehaviour
 
         // Visible aspect, for example 1080/(1920*0.922)=0.61. The canvas width is rebuilt from its
         // height, so repeated calls don't compound.
-        float ratio = (float)Screen.width / (Screen.height * (camRect.height));
+        float ratio = Screen.width / (Screen.height * (camRect.height));
         canvas.sizeDelta = new Vector2(canvas.sizeDelta.y * ratio, canvas.sizeDelta.y);
         AdFactory.Instance.ShowBannerAd();
         isAdjustYet = true;
@@ -141,12 +141,12 @@ public class GameController : MonoBehaviour
 
     private void AdjustGifCamera()
     {
-        float ratio = (float)Screen.width / (Screen.height * (mainCam.rect.height));
+        float ratio = Screen.width / (Screen.height * (mainCam.rect.height));
         // GIF camera covers a 256-pixel-wide strip, clamped to the whole screen on narrow
         // displays. On 1080x1920 the width is 0.237 and the height is 0.5625*0.237=0.133, or 256
         // pixels, so the region is square.
-        float width = Mathf.Clamp((256.0f / Camera.main.pixelWidth), 0.0f,1.0f);
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float width = Mathf.Clamp(((float)RecorderManager.GifSize / Camera.main.pixelWidth), 0.0f,1.0f);
+        float aspect = (float)Screen.width / Screen.height;
         gifCamera.rect = new Rect(0, 0, width, (aspect * width));
         canvas.sizeDelta = new Vector2(canvas.sizeDelta.y * ratio, canvas.sizeDelta.y);
     }

@@ -72,7 +72,7 @@ public partial class GamePlayManager : UIPanelController
     /// Input length grows linearly while the button is held and reaches maxLength after
     /// inputDurationMax (2 s); e.g. holding 1 s gives half of maxLength.
     /// </summary>
-    private float inputLength { get { return maxLength * inputDuration / 2; } }
+    private float inputLength { get { return maxLength * inputDuration / inputDurationMax; } }
 
     #endregion InGame
 
@@ -779,8 +779,7 @@ public partial class GamePlayManager : UIPanelController
 
     private static Vector3[] GenerateSquare()
     {
-        float scale = 1;
-        Vector3[] points = new Vector3[5] { Vector3.zero, Vector3.up * scale, (Vector3.up + Vector3.right) * scale, Vector3.right * scale, Vector3.zero };
+        Vector3[] points = new Vector3[5] { Vector3.zero, Vector3.up, Vector3.up + Vector3.right, Vector3.right, Vector3.zero };
         return points;
     }
 
@@ -882,8 +881,8 @@ public partial class GamePlayManager : UIPanelController
         okLine.positionCount = okVertices.Count;
         okLine.SetPositions(okVertices.ToArray());
         okLine.material.SetTextureScale("_MainTex", new Vector2(0.6f * (1 - okRange), 1));
-        okLine.startWidth = puzzleLine.startWidth * 1;
-        okLine.endWidth = puzzleLine.endWidth * 1;
+        okLine.startWidth = puzzleLine.startWidth;
+        okLine.endWidth = puzzleLine.endWidth;
     }
 
     private void TrimPuzzleShape()
@@ -941,7 +940,7 @@ public partial class GamePlayManager : UIPanelController
         // maxLength*duration/2, setting duration = 2*L/maxLength makes inputLength equal
         // puzzleLineLength exactly.
         if (Mathf.Abs(inputLength - puzzleLineLength) <= acceptableRange * maxLength)
-            inputDuration = (maxLength / maxLength ) * puzzleLineLength / maxLength * 2;
+            inputDuration = puzzleLineLength / maxLength * inputDurationMax;
 
         yield return StartCoroutine(ResultLineViewAnimation());
 
