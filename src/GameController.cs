@@ -124,12 +124,12 @@ public class GameController : MonoBehaviour
         int bannerHeight = AdFactory.Instance.GetBannerHeight();
         // Banner pixels become a viewport fraction. A 150 px banner on a 1920 px screen gives
         // 0.078, so the main camera draws the top 92.2% and blackCam fills the strip underneath.
-        float tmpRatio = (float)bannerHeight / Screen.height;
+        float bannerRatio = (float)bannerHeight / Screen.height;
 
-        camRect.height = 1f - tmpRatio;
-        camRect.y = tmpRatio;
+        camRect.height = 1f - bannerRatio;
+        camRect.y = bannerRatio;
         mainCam.rect = camRect;
-        blackCam.rect = new Rect(0, 0, 1, tmpRatio);
+        blackCam.rect = new Rect(0, 0, 1, bannerRatio);
 
         // Visible aspect, for example 1080/(1920*0.922)=0.61. The canvas width is rebuilt from its
         // height, so repeated calls don't compound.
